@@ -1,0 +1,5 @@
+namespace Torritix.TechHub.Plugins;
+public interface IVideoAdapterInfoRetriever
+{
+    List<VideoAdapterInfoEx> GetAllVideoAdapterInfo();
+}
