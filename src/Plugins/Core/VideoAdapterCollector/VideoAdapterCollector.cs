@@ -6,13 +6,11 @@ using System.Threading;
 using Torritix.Client.Framework.Interfaces;
 using Torritix.TechHub.Common;
 using Torritix.TechHub.Common.Attributes;
-using Torritix.TechHub.Common.Contracts;
 using Torritix.TechHub.Common.Utilities;
 using Torritix.TechHub.Common.Utilities.BaseClasses;
 using Torritix.TechHub.Datatypes;
 using Torritix.TechHub.Sdk.Common;
 using Torritix.TechHub.Sdk.Common.Identifiers;
-using Torritix.TechHub.Sdk.Common.Platform;
 
 using Microsoft.Win32;
 
