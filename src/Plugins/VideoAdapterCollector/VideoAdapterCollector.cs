@@ -58,14 +58,14 @@ public class VideoAdapterCollector : BaseCollectorPlugin
             return result.Select(p=> new CollectionDatatypeItem<VideoAdapterInfo>(p.Info, new(p.InstanceId), p.CollectionTime)).ToList();
         }
 
-        var f = result.Where(p => string.Equals(p.InstanceId, itemId.ToString(), StringComparison.OrdinalIgnoreCase)).Select(p=> new CollectionDatatypeItem<VideoAdapterInfo>(p.Info, new(p.InstanceId), p.CollectionTime)).ToList();
+        var matches = result.Where(p => string.Equals(p.InstanceId, itemId.ToString(), StringComparison.OrdinalIgnoreCase)).Select(p=> new CollectionDatatypeItem<VideoAdapterInfo>(p.Info, new(p.InstanceId), p.CollectionTime)).ToList();
 
-        if (!f.Any())
+        if (!matches.Any())
         {
             throw new ArgumentOutOfRangeException(nameof(itemId), $"This itemId {itemId} does not exist");
         }
 
-        return f;
+        return matches;
     }
 
 }

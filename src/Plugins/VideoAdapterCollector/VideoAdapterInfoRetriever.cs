@@ -209,13 +209,13 @@ public class VideoAdapterInfoRetriever : IVideoAdapterInfoRetriever
             }
 
             var driverDate = m.GetValueOrDefault("DriverDate", string.Empty).ConvertToUtcDateTime();
-            string caption = m.GetValueOrDefault("Name", string.Empty);
+            string deviceName = m.GetValueOrDefault("Name", string.Empty);
 
             string deviceInstanceId = m.GetValueOrDefault("DeviceInstanceId", string.Empty);
             deviceInstanceId = !string.IsNullOrWhiteSpace(deviceInstanceId) ? deviceInstanceId : m.GetValueOrDefault("PNPDeviceId", string.Empty);
 
-            var (manufacturer, location) = GetVideoCardDriverData(caption);
-            var (dedicatedVideoMemory, sharedVideoMemory) = GetDisplayMemoryInformation(caption);
+            var (manufacturer, location) = GetVideoCardDriverData(deviceName);
+            var (dedicatedVideoMemory, sharedVideoMemory) = GetDisplayMemoryInformation(deviceName);
 
             var videoInfoEx = new VideoAdapterInfoEx
             {
@@ -282,22 +282,22 @@ public class VideoAdapterInfoRetriever : IVideoAdapterInfoRetriever
             throw new NotSupportedException(error);
         }
 
-        List<VideoAdapterInfoEx> soundInfoExs = new(queryResult.Count());
-        foreach (var boardInfo in queryResult)
+        List<VideoAdapterInfoEx> videoAdapterInfoExs = new(queryResult.Count());
+        foreach (var videoController in queryResult)
         {
-            using (boardInfo)
+            using (videoController)
             {
-                var soundInfoEx = CreateVideoAdapterInfoEx(boardInfo);
-                if (soundInfoEx is null)
+                var videoAdapterInfoEx = CreateVideoAdapterInfoEx(videoController);
+                if (videoAdapterInfoEx is null)
                 {
                     _log.Error("Failure during the collection of video adapter information.").Debug($"GetAllVideoAdapterInfo: Fail to get this video adapter info, skip to next.");
                     continue;
                 }
 
-                soundInfoExs.Add(soundInfoEx);
+                videoAdapterInfoExs.Add(videoAdapterInfoEx);
             }
         }
 
-        return soundInfoExs;
+        return videoAdapterInfoExs;
     }
 }
