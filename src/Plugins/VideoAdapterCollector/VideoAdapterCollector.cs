@@ -19,7 +19,7 @@ using CollectorResponse = System.Collections.Generic.List<Torritix.TechHub.Commo
 namespace Torritix.TechHub.Plugins;
 
 /// <summary> Represents a video adapter collector plugin. </summary>
-[DtpPlugin("{bd3bb2c3-bb64-410b-9db2-ab26b9ef103f}", "VideoAdapter Collector Plugin", "Collect video adapter data")]
+[DtpPlugin(Id, Name, Description)]
 public class VideoAdapterCollector : BaseCollectorPlugin
 {
     private const string Id = "{bd3bb2c3-bb64-410b-9db2-ab26b9ef103f}";
