@@ -161,8 +161,7 @@ public class VideoAdapterInfoRetriever : IVideoAdapterInfoRetriever
         }
         catch (Exception ex)
         {
-            const string mesg = "Failure during the collection of video adapter information.";
-            _log.Error(mesg).Debug(ex, $"GetDisplayMemoryInformation: An exception occurred getting Video Adapter Memory Information.");
+            _log.Error(VideoAdapterCollector.ErrorMessage).Debug(ex, "GetDisplayMemoryInformation: An exception occurred getting Video Adapter Memory Information.");
         }
         return Tuple.Create(dedicatedVideoMemory, shareVideoMemory);
     }
@@ -175,8 +174,8 @@ public class VideoAdapterInfoRetriever : IVideoAdapterInfoRetriever
 
             if (output?.Count is null or 0)
             {
-                var error = $"Unknown error during device enumration for Diplay Class";
-                _log.Error("Failure during the collection of video adapter information.").Debug(error);
+                var error = "Unknown error during device enumration for Diplay Class";
+                _log.Error(VideoAdapterCollector.ErrorMessage).Debug(error);
 
                 throw new NotSupportedException(error);
             }
@@ -191,8 +190,7 @@ public class VideoAdapterInfoRetriever : IVideoAdapterInfoRetriever
         }
         catch (Exception ex)
         {
-            const string mesg = "Failure during the collection of video adapter information.";
-            _log.Error(mesg).Debug(ex, $"GetVideoCardDriverData: An exception occurred getting Video Adapter Driver Data.");
+            _log.Error(VideoAdapterCollector.ErrorMessage).Debug(ex, "GetVideoCardDriverData: An exception occurred getting Video Adapter Driver Data.");
         }
         return Tuple.Create(string.Empty, string.Empty);
     }
@@ -203,8 +201,7 @@ public class VideoAdapterInfoRetriever : IVideoAdapterInfoRetriever
             string deviceId = m.GetValueOrDefault<string>("DeviceId", string.Empty);
             if (string.IsNullOrEmpty(deviceId))
             {
-                const string mesg = "Failure during the collection of video adapter information.";
-                _log.Error(mesg).Debug($"Somehow the instanceGuid of this video controller is empty or null, cannot proceed.");
+                _log.Error(VideoAdapterCollector.ErrorMessage).Debug("Somehow the instanceGuid of this video controller is empty or null, cannot proceed.");
                 return null;
             }
 
@@ -267,8 +264,7 @@ public class VideoAdapterInfoRetriever : IVideoAdapterInfoRetriever
         }
         catch (Exception ex)
         {
-            const string mesg = "Failure during the collection of video adapter information.";
-            _log.Error(mesg).Debug(ex, $"CreateVideoAdapterInfoEx: An exception occurred while creating VideoAdapterInfoEx.");
+            _log.Error(VideoAdapterCollector.ErrorMessage).Debug(ex, "CreateVideoAdapterInfoEx: An exception occurred while creating VideoAdapterInfoEx.");
             return null;
         }
     }
@@ -278,7 +274,7 @@ public class VideoAdapterInfoRetriever : IVideoAdapterInfoRetriever
         if (queryResult is null)
         {
             var error = "Unknown error during WMI query, class: Win32_VideoController";
-            _log.Error("Failure during the collection of video adapter information.").Debug(error);
+            _log.Error(VideoAdapterCollector.ErrorMessage).Debug(error);
             throw new NotSupportedException(error);
         }
 
@@ -290,7 +286,7 @@ public class VideoAdapterInfoRetriever : IVideoAdapterInfoRetriever
                 var videoAdapterInfoEx = CreateVideoAdapterInfoEx(videoController);
                 if (videoAdapterInfoEx is null)
                 {
-                    _log.Error("Failure during the collection of video adapter information.").Debug($"GetAllVideoAdapterInfo: Fail to get this video adapter info, skip to next.");
+                    _log.Error(VideoAdapterCollector.ErrorMessage).Debug("GetAllVideoAdapterInfo: Fail to get this video adapter info, skip to next.");
                     continue;
                 }
 
